@@ -194,7 +194,7 @@ namespace RemoteControl
             {
                 if (MyComSerialPort.IsOpen)
                 {
-                    blSendThread = false;
+                    StopAllThread();
                     MyComSerialPort.DiscardInBuffer();
                     MyComSerialPort.DiscardOutBuffer();
                     try
@@ -789,6 +789,10 @@ namespace RemoteControl
 
         private void StopAllThread()
         {
+            blSendThread = false;
+            blProThread = false;
+            MySendThread.Join();
+            MyProDataThread.Join();
         }
 
         /// <summary>
@@ -800,7 +804,7 @@ namespace RemoteControl
             RCCMDInfo MyCommand;
             try
             {
-                while (true)
+                while (blSendThread)
                 {
                     if (blSendThread)
                     {
@@ -834,7 +838,7 @@ namespace RemoteControl
             try
             {
                 TimeSpan blWaitReceiveData = new TimeSpan(0,0,0,0,50);
-                while (true)
+                while (blProThread)
                 {
                     if (!ComparePoint())//缓冲区数据校验,失败等待
                     {
