@@ -592,6 +592,7 @@ namespace RemoteControl
                     case 2:
                     case 3:
                         MyRCComData.RecvDataType = RecvDataType.Abnormal;
+                        MyRCComData.AbnormalCommand.AddressNum = byteSource[0].ToString();
                         GetRecvCommandContent(1, ref MyRCComData, byteSource, iSize);
                         byteTmp[1] = (byte)(0x80 + byteSource[1]);
                         break;
