@@ -754,7 +754,6 @@ namespace RemoteControl
                     if (iWritePoint == iRecvAllSize)
                         iWritePoint = 0;
                 }
-                MyComSerialPort.DiscardOutBuffer();
             }
             catch (Exception ex1)
             {
