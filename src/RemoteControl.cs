@@ -922,7 +922,7 @@ namespace RemoteControl
                     }
                     if (iRecvAllSize - iProcessPoint == 7)
                     {
-                        Array.Copy(MyRecvAll, 1023, byteChange, 0, 1);
+                        Array.Copy(MyRecvAll, iRecvAllSize - 1, byteChange, 0, 1);
                         Array.Copy(MyRecvAll, 0, byteChange, 1, 1);
                     }
                     else
