@@ -311,7 +311,7 @@ namespace RemoteControl
                     #region 寄存器数据校验
                     byteTmp[0] = MyRecvDataInfo.Data[4];
                     byteTmp[1] = MyRecvDataInfo.Data[5];
-                    if (!CheckRegisterValue(byteTmp, (int)MyRecvDataInfo.Data[1]))
+                    if (!CheckRegisterValue(byteTmp, MyRecvDataInfo.Data[1]))
                     {
                         if (ProcessReturnCommand(3, ref iRCComData, MyRecvDataInfo.Data, MyRecvDataInfo.DataSize))
                             return iRCComData;
