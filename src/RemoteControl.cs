@@ -837,12 +837,12 @@ namespace RemoteControl
         {
             try
             {
-                TimeSpan blWaitReceiveData = new TimeSpan(0,0,0,0,50);
+                TimeSpan tsWaitReceiveData = new TimeSpan(0,0,0,0,50);
                 while (blProThread)
                 {
                     if (!ComparePoint())//缓冲区数据校验,失败等待
                     {
-                        Thread.Sleep(blWaitReceiveData);
+                        Thread.Sleep(tsWaitReceiveData);
                         continue;
                     }
 
